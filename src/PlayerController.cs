@@ -324,7 +324,7 @@ public class PlayerController : NetworkBehaviour
                 Health health;
                 targetPlayer.TryGetComponent(out health);
 
-                health?.TakeDamage(1);
+                health?.TakeDamage(_blockedKnockbackDamage);
             }
 
             targetPlayer.ApplyStun(_hitStunDuration);

@@ -39,5 +39,32 @@ namespace PurrNet.CodeGen.Serializers
             DeltaPacker<global::PlayerController.MoveDirection>.RegisterReader(deltaReader);
             NativeDeltaPacker<global::PlayerController.MoveDirection>.RegisterReader(deltaReader);
         }
+
+        private static void Write(BitPacker packer, global::PlayerController.MoveDirection value)
+        {
+            packer.WriteInt((int)value);
+        }
+
+        private static void Read(BitPacker packer, ref global::PlayerController.MoveDirection value)
+        {
+            value = (global::PlayerController.MoveDirection)packer.ReadInt();
+        }
+
+        /// <summary>
+        /// Writes nothing when the value has not changed, so ReadDelta then finds nothing to read
+        /// and keeps the old value.
+        /// </summary>
+        private static bool WriteDelta(BitPacker packer, global::PlayerController.MoveDirection oldValue, global::PlayerController.MoveDirection newValue)
+        {
+            if (oldValue == newValue) return false;
+            Write(packer, newValue);
+            return true;
+        }
+
+        private static void ReadDelta(BitPacker packer, global::PlayerController.MoveDirection oldValue, ref global::PlayerController.MoveDirection value)
+        {
+            value = oldValue;
+            if (!packer.isAtEnd) Read(packer, ref value);
+        }
     }
 }
