@@ -14,7 +14,7 @@ namespace UnityEngine
 
     public class Object
     {
-        public string name;
+        public virtual string name { get; set; }
         internal bool destroyed;
 
         private static bool IsNull(Object o) => (object)o == null || o.destroyed;
@@ -137,6 +137,7 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
+        public override string name { get => gameObject.name; set => gameObject.name = value; }
         internal bool awoken, started;
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
@@ -181,6 +182,8 @@ namespace UnityEngine
 
         public void Rotate(Vector3 eulers) => localRotation = localRotation * Quaternion.Euler(eulers);
         public void Rotate(Vector3 axis, float angle, Space relativeTo) => localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
+
+        public Transform Find(string childName) => children.FirstOrDefault(c => c.name == childName);
 
         public bool IsChildOf(Transform ancestor)
         {
