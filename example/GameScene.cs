@@ -71,8 +71,9 @@ public static class GameScene
 
         PlayerPrefab = Prefab("Player", 0.4f);
         Transform visual = Child(PlayerPrefab, "Visual", "player down").transform;
+        Transform body = Child(visual.gameObject, "Body", "player body").transform;
         GameObject stunnedText = Child(PlayerPrefab, "StunnedText");
-        Add<Health>(PlayerPrefab, ("_visualBody", visual), ("_shieldSprite", Sprite("player shielded")));
+        Add<Health>(PlayerPrefab, ("_visualBody", body), ("_shieldSprite", Sprite("player shielded")));
         Add<PlayerController>(PlayerPrefab, ("_visualBody", visual), ("_stunnedWorldText", Add<TextMeshPro>(stunnedText)),
             ("_spriteIdleDown", Sprite("player down")), ("_spriteIdleUp", Sprite("player up")),
             ("_spriteIdleLeft", Sprite("player left")), ("_spriteIdleRight", Sprite("player right")));
@@ -145,7 +146,9 @@ public static class GameScene
             }
             var health = player.GetComponent<Health>();
             screen.Append($"{label} {player.GetComponent<PlayerName>().DisplayName} at {player.GetComponent<PlayerController>().GridPosition}");
-            screen.Append($" HP {health.CurrentHealth}, looks \"{player.transform.Find("Visual").GetComponent<SpriteRenderer>().sprite.name}\"");
+            Transform visual = player.transform.Find("Visual");
+            screen.Append($" HP {health.CurrentHealth}, looks \"{visual.GetComponent<SpriteRenderer>().sprite.name}\"");
+            screen.Append($" with \"{visual.Find("Body").GetComponent<SpriteRenderer>().sprite.name}\"");
             if (player.transform.Find("StunnedText").gameObject.activeSelf) screen.Append(", STUNNED");
             if (_spun.Contains(player)) screen.Append(", spun");
             screen.AppendLine();

@@ -51,7 +51,9 @@ namespace PurrNet
             isServerStatic = true;
             localPlayer = new PlayerID(1);
             spawned.Clear();
-            var registrations = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
+            string purrNet = typeof(NetworkManager).Assembly.GetName().Name;
+            var registrations = AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => a.GetReferencedAssemblies().Any(r => r.Name == purrNet)).SelectMany(a => a.GetTypes())
                 .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 .Select(m => (method: m, attribute: m.GetCustomAttribute<RegisterPackersAttribute>()))
                 .Where(r => r.attribute != null).OrderBy(r => r.attribute.order).ToList();
