@@ -107,7 +107,7 @@ public static class GameScene
     public static string Screen()
     {
         var screen = new StringBuilder($"t={Time.time:0.00}s  ");
-        screen.AppendLine(string.Join(" | ", _uiTexts.Where(t => t.gameObject.activeInHierarchy).Select(t => $"{t.name}: {t.text}")));
+        screen.AppendLine(string.Join(" | ", _uiTexts.Where(t => t != null && t.gameObject.activeInHierarchy).Select(t => $"{t.name}: {t.text}")));
         if (GridManager.Instance == null) return screen.AppendLine("(no game scene)").ToString();
 
         var grid = new char[GridManager.GRID_WIDTH, GridManager.GRID_HEIGHT];
