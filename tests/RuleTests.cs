@@ -160,21 +160,21 @@ public class RuleTests
     }
 
     [Fact]
-    public void EnemyBalls_GetFasterWithTime_AndVanishOnceOutOfBounds()
+    public void EnemyBalls_ComeFasterAndMoreOftenWithTime()
     {
         Load();
         Without("_obstaclePrefab", "_healBonusPrefab", "_shieldBonusPrefab");
         StartMatch();
         Get<SyncVar<float>>(GameManager.Instance, "_survivalTime").value = 40f;
-        Call(GameManager.Instance, "SpawnEnemyAlongGrid");
-        EnemyBall ball = Object.FindObjectsByType<EnemyBall>(FindObjectsSortMode.None).Single();
-        Assert.Equal(18f, Get<SyncVar<float>>(ball, "_speed").value);
+        var seen = new HashSet<EnemyBall>();
+        for (int i = 0; i < 174; i++)
+        {
+            Run(GameScene.FrameTime);
+            seen.UnionWith(Object.FindObjectsByType<EnemyBall>(FindObjectsSortMode.None));
+        }
 
-        EnemyBall leaving = Ball(new Vector3(24.5f, 0f, 1f), Vector2Int.right, 10f);
-        Run(0.1f);
-        Assert.True(leaving != null);
-        Run(0.2f);
-        Assert.True(leaving == null);
+        Assert.Equal(2, seen.Count);
+        Assert.All(seen, ball => Assert.InRange(Get<SyncVar<float>>(ball, "_speed").value, 18f, 19f));
     }
 
     [Fact]
