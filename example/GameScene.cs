@@ -19,9 +19,7 @@ public static class GameScene
     private static readonly List<TMP_Text> _uiTexts = new List<TMP_Text>();
     private static readonly HashSet<GameObject> _spun = new HashSet<GameObject>();
 
-    public static NetworkManager Network { get; private set; }
     public static GameSession Session { get; private set; }
-    public static GameObject PlayerPrefab { get; private set; }
     public static GameObject LocalPlayer { get; private set; }
     public static GameObject RemotePlayer { get; private set; }
 
@@ -39,7 +37,7 @@ public static class GameScene
         Add<Camera>(camera, ("orthographicSize", 5f), ("aspect", 16f / 9f));
         Add<CameraShake>(camera);
 
-        Network = Add<NetworkManager>(new GameObject("NetworkManager"));
+        NetworkManager network = Add<NetworkManager>(new GameObject("NetworkManager"));
         Session = new GameSession(Engine.activeScene);
 
         Add<GridManager>(new GameObject("GridManager"), ("_cellPrefab", Prefab("Cell", 0f, "cell")));
@@ -69,20 +67,20 @@ public static class GameScene
             ("_obstacleDestroyPrefab", Prefab("ObstacleDestroyEffect")), ("_healEffectPrefab", Prefab("HealEffect")),
             ("_shieldEffectPrefab", Prefab("ShieldEffect")), ("_playerHitEffectPrefab", Prefab("PlayerHitEffect")));
 
-        PlayerPrefab = Prefab("Player", 0.4f);
-        Transform visual = Child(PlayerPrefab, "Visual", "player down").transform;
+        GameObject playerPrefab = Prefab("Player", 0.4f);
+        Transform visual = Child(playerPrefab, "Visual", "player down").transform;
         Transform body = Child(visual.gameObject, "Body", "player body").transform;
-        GameObject stunnedText = Child(PlayerPrefab, "StunnedText");
-        Add<Health>(PlayerPrefab, ("_visualBody", body), ("_shieldSprite", Sprite("player shielded")));
-        Add<PlayerController>(PlayerPrefab, ("_visualBody", visual), ("_stunnedWorldText", Add<TextMeshPro>(stunnedText)),
+        GameObject stunnedText = Child(playerPrefab, "StunnedText");
+        Add<Health>(playerPrefab, ("_visualBody", body), ("_shieldSprite", Sprite("player shielded")));
+        Add<PlayerController>(playerPrefab, ("_visualBody", visual), ("_stunnedWorldText", Add<TextMeshPro>(stunnedText)),
             ("_spriteIdleDown", Sprite("player down")), ("_spriteIdleUp", Sprite("player up")),
             ("_spriteIdleLeft", Sprite("player left")), ("_spriteIdleRight", Sprite("player right")));
-        Add<PlayerName>(PlayerPrefab);
+        Add<PlayerName>(playerPrefab);
 
-        Network.StartHost();
+        network.StartHost();
         Engine.Frame(0f);
-        RemotePlayer = withRemotePlayer ? Network.Spawn(PlayerPrefab, new PlayerID(2)) : null;
-        LocalPlayer = Network.Spawn(PlayerPrefab, new PlayerID(1));
+        RemotePlayer = withRemotePlayer ? network.Spawn(playerPrefab, new PlayerID(2)) : null;
+        LocalPlayer = network.Spawn(playerPrefab, new PlayerID(1));
     }
 
     /// <summary>One step: the keys (KeyCode names) held in its first frame, then 0.5 s of game time.</summary>

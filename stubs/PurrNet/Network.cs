@@ -102,11 +102,8 @@ namespace PurrNet
     [Serializable]
     public class SyncList<T> : List<T> { }
 
-    public struct SyncListChange<T>
-    {
-        public T value;
-        public int index;
-    }
+    /// <summary>A change of a SyncList; the generated files only register its packer.</summary>
+    public struct SyncListChange<T> { }
 
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class ServerRpcAttribute : Attribute

@@ -28,11 +28,11 @@ namespace PurrNet.Modules
     public enum CompressionLevel { None }
     public enum MTUBehaviour { None }
 
-    public readonly record struct RPCSignature(RPCType type, Channel channel, string rpcName)
+    public readonly record struct RPCSignature(RPCType type, string rpcName)
     {
         public static RPCSignature Make(RPCType type, Channel channel, bool runLocally, bool requireServer, bool excludeSender,
             bool toObservers, bool isStatic, string rpcName, bool isAsync, float timeout, CompressionLevel compression,
-            bool isGeneric, bool returnsValue, MTUBehaviour mtu, bool isEditorOnly) => new RPCSignature(type, channel, rpcName);
+            bool isGeneric, bool returnsValue, MTUBehaviour mtu, bool isEditorOnly) => new RPCSignature(type, rpcName);
     }
 
     [AttributeUsage(AttributeTargets.Class)]

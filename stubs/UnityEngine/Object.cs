@@ -68,7 +68,7 @@ namespace UnityEngine
         // point at their copies); anything else, such as a SyncVar, stays the copy's own.
         private static void CopyFields(Object from, Object to, Dictionary<Object, Object> copies)
         {
-            for (Type type = from.GetType(); type != typeof(Object); type = type.BaseType)
+            for (Type type = from.GetType(); type != typeof(Component); type = type.BaseType)
             {
                 foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
