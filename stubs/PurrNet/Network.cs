@@ -17,7 +17,7 @@ namespace PurrNet
         public PlayerID? owner { get; private set; }
         public bool isSpawned { get; private set; }
         public bool isServer => NetworkManager.isServerStatic;
-        public bool isOwner => owner.HasValue && owner == NetworkManager.localPlayer;
+        public bool isOwner => owner == NetworkManager.localPlayer;
 
         internal void Spawn(PlayerID? spawnOwner)
         {

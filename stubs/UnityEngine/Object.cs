@@ -57,6 +57,7 @@ namespace UnityEngine
             copies[original.transform] = copy.transform;
             copy.transform.localPosition = original.transform.localPosition;
             copy.transform.localScale = original.transform.localScale;
+            copy.transform.localRotation = original.transform.localRotation;
             foreach (var component in original.components.Where(c => c is not Transform))
                 copies[component] = copy.Attach((Component)Activator.CreateInstance(component.GetType(), true));
             foreach (var child in original.transform.children)
