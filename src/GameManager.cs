@@ -199,7 +199,13 @@ public class GameManager : NetworkBehaviour
 
     private IEnumerator StartGameCycle()
     {
-        yield return new WaitForSeconds(_preGameTime);
+        // Обратный отсчёт до начала матча, показанный в UI.
+        float preGameEnd = Time.time + _preGameTime;
+        while (Time.time < preGameEnd)
+        {
+            UIManager.Instance?.UpdatePregameUI(preGameEnd - Time.time);
+            yield return null;
+        }
 
         _isGameActive.value = true;
         _survivalTime.value = 0f;

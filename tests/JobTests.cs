@@ -21,13 +21,15 @@ public class JobTests
     }
 
     [Fact]
-    public void PreGame_LastsThreeSecondsThenTheScoreCountsWholeSeconds()
+    public void PreGame_CountsDownThreeSecondsThenTheScoreCountsWholeSeconds()
     {
         Load();
         Without();
-        Run(2.9f);
+        Run(1f);
+        Assert.Equal("2", Text("_scoreTimerText").text);
+        Run(1.9f);
         Assert.False(GameManager.Instance.IsGameActive);
-        Assert.Equal("0", Text("_scoreTimerText").text);
+        Assert.Equal("1", Text("_scoreTimerText").text);
 
         Run(2.7f);
         Assert.True(GameManager.Instance.IsGameActive);
