@@ -122,14 +122,11 @@ namespace PurrNet.Packing
         }
     }
 
-    /// <summary>The delta packer for unmanaged types; it holds what is registered for them.</summary>
+    /// <summary>The delta packer for unmanaged types; here the same one as DeltaPacker.</summary>
     public static class NativeDeltaPacker<T>
     {
-        internal static DeltaWriteFunc<T> writer;
-        internal static DeltaReadFunc<T> reader;
-
-        public static void RegisterWriter(DeltaWriteFunc<T> deltaWriter) => writer = deltaWriter;
-        public static void RegisterReader(DeltaReadFunc<T> deltaReader) => reader = deltaReader;
+        public static void RegisterWriter(DeltaWriteFunc<T> writer) => DeltaPacker<T>.RegisterWriter(writer);
+        public static void RegisterReader(DeltaReadFunc<T> reader) => DeltaPacker<T>.RegisterReader(reader);
     }
 
     public static class PackNetworkIdentity
