@@ -86,11 +86,10 @@ public class JobTests
         Run(1.2f);
         Assert.True(Text("PunchText").gameObject.activeSelf);
         Controller(P2).ExecuteKnockback(new Vector2Int(0, 1));
-        Place(P1, 1, 1);
-        GameScene.Step("Space D");
-        Assert.Equal(new Vector2Int(0, 1), Controller(P2).GridPosition);
+        Place(P1, 0, 2);
         GameScene.Step("Space S");
-        Assert.Equal(new Vector2Int(0, 1), Controller(P2).GridPosition);
+        Assert.Equal(new Vector2Int(0, 0), Controller(P2).GridPosition);
+        Assert.Equal(2, P2.CurrentHealth);
     }
 
     [Fact]
