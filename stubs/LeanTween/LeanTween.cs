@@ -77,7 +77,7 @@ public static class LeanTween
                 continue;
             }
             tweens.Remove(tween);
-            tween.apply(1f);
+            tween.apply(tween.ease(1f));
             tween.onComplete?.Invoke();
         }
     }
