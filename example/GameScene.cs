@@ -131,8 +131,9 @@ public static class GameScene
             Vector2Int cell = player.GetComponent<PlayerController>().GridPosition;
             grid[cell.x, cell.y] = (object)player == LocalPlayer ? '1' : '2';
         }
+        // The game calls a move to +x "Left", so x grows to the left on the screen.
         for (int y = GridManager.GRID_HEIGHT - 1; y >= 0; y--)
-            screen.AppendLine("  " + string.Join(" ", Enumerable.Range(0, GridManager.GRID_WIDTH).Select(x => grid[x, y])));
+            screen.AppendLine("  " + string.Join(" ", Enumerable.Range(0, GridManager.GRID_WIDTH).Reverse().Select(x => grid[x, y])));
 
         foreach (GameObject player in new[] { LocalPlayer, RemotePlayer }.Where(p => (object)p != null))
         {
