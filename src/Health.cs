@@ -149,14 +149,14 @@ public class Health : NetworkBehaviour, IDamageable
         }
     }
 
-    [ServerRpc]
+    [Server]
     private void RequestHealServerRpc(int amount)
     {
         if (_currentHealth.value <= 0) return; // Không hồi máu khi đã chết
         _currentHealth.value = Mathf.Min(_maxHealth, _currentHealth.value + amount);
     }
 
-    [ServerRpc]
+    [Server]
     private void RequestActivateShieldServerRpc(float duration)
     {
         if (_currentHealth.value <= 0) return;

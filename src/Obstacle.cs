@@ -65,7 +65,7 @@ public class Obstacle : NetworkBehaviour
 
     public void TakeDamage(int damage = 1)
     {
-        if (!isServer) return;
+        if (!isServer || _currentHealth.value <= 0) return;
 
         _currentHealth.value -= damage;
 

@@ -44,10 +44,10 @@ public class PlayerController : NetworkBehaviour
     private float _wobbleTimer = 0f;
     [SerializeField] private SyncVar<Vector2Int> _gridPosition = new SyncVar<Vector2Int>(Vector2Int.zero);
     [SerializeField] private SyncVar<bool> _isFlipped = new SyncVar<bool>(false);
-    [SerializeField] private SyncVar<float> _stunEndTimeNet = new SyncVar<float>(0f);
+    [SerializeField] private SyncTimer _stunTimerNet = new SyncTimer();
 
     public Vector2Int GridPosition => _gridPosition.value;
-    public bool IsStunned => Time.time < _stunEndTimeNet.value;
+    public bool IsStunned => _stunTimerNet.remaining > 0f;
 
     #endregion
 
@@ -82,7 +82,6 @@ public class PlayerController : NetworkBehaviour
 
         _gridPosition.onChanged += OnGridPositionChanged;
         _isFlipped.onChanged += OnFlipStateChanged;
-        _stunEndTimeNet.onChanged += OnStunEndTimeChanged;
 
         if (isOwner)
         {
@@ -100,7 +99,6 @@ public class PlayerController : NetworkBehaviour
         base.OnDestroy();
         _gridPosition.onChanged -= OnGridPositionChanged;
         _isFlipped.onChanged -= OnFlipStateChanged;
-        _stunEndTimeNet.onChanged -= OnStunEndTimeChanged;
     }
 
     #endregion
@@ -265,10 +263,9 @@ public class PlayerController : NetworkBehaviour
 
     public void ApplyStun(float duration)
     {
-        if (isServer)
+        if (isServer && duration > _stunTimerNet.remaining)
         {
-            float targetEndTime = Time.time + duration;
-            _stunEndTimeNet.value = Mathf.Max(_stunEndTimeNet.value, targetEndTime);
+            _stunTimerNet.StartTimer(duration);
         }
     }
 
@@ -533,11 +530,6 @@ public class PlayerController : NetworkBehaviour
     private void OnFlipStateChanged(bool newFlippedState)
     {
         UpdateSpriteFlip(newFlippedState);
-    }
-
-    private void OnStunEndTimeChanged(float newEndTime)
-    {
-        UpdateStunVisual(Time.time < newEndTime);
     }
 
     private void UpdateStunVisual(bool isStunned)

@@ -25,7 +25,7 @@ public class ShieldBonus : NetworkBehaviour
         if (health != null)
         {
             health.ActivateShield(_shieldDuration);
-            TargetPlayFX(other.gameObject);
+            TargetPlayFX(health.gameObject);
             DestroyBonus();
         }
     }

@@ -162,6 +162,13 @@ public class JobTests
         Assert.Equal("player body", body.sprite.name);
         GameScene.Step("E");
         Assert.Equal(2, P1.CurrentHealth);
+
+        // A child collider with no network identity of its own finds the player's Health too.
+        GameScene.LocalPlayer.transform.Find("Visual").gameObject.AddComponent<Collider>();
+        Spawn("_shieldBonusPrefab", 3, 2);
+        Run(GameScene.FrameTime);
+        Assert.True(P1.IsShielded);
+        Assert.Empty(Object.FindObjectsByType<ShieldBonus>(FindObjectsSortMode.None));
     }
 
     [Fact]
@@ -284,7 +291,9 @@ public class JobTests
     public void Network_RegistersEveryRpcAndPackerAtHostStart()
     {
         Load();
-        Assert.Equal(18, Manifest.rpcs.Count);
+        Assert.Equal(16, Manifest.rpcs.Count);
+        // A client can ask the server for damage, but healing and shield are the server's own.
+        Assert.DoesNotContain(Manifest.rpcs.Values, r => r.rpcName is "RequestHealServerRpc" or "RequestActivateShieldServerRpc");
         Assert.Equal("SetDisplayNameOnClients", Manifest.rpcs[(typeof(PlayerName), 1)].rpcName);
 
         var packer = new BitPacker();

@@ -99,6 +99,18 @@ namespace PurrNet
         }
     }
 
+    /// <summary>A countdown that the server starts; every copy counts the time left on its own
+    /// clock, so no copy compares the server's clock with its own.</summary>
+    [Serializable]
+    public class SyncTimer
+    {
+        private float _endTime;
+
+        public float remaining => Mathf.Max(0f, _endTime - Time.time);
+
+        public void StartTimer(float seconds) => _endTime = Time.time + seconds;
+    }
+
     [Serializable]
     public class SyncList<T> : List<T> { }
 

@@ -18,8 +18,8 @@ using PurrNet.Steam;
 namespace PurrNet.CodeGen.Manifest
 {
     /// <summary>
-    /// Health's four calls: three client-to-server requests for damage, healing and shield, then
-    /// the death broadcast as id 3.
+    /// Health's two calls: the client-to-server request for damage, then the death broadcast as
+    /// id 1. Healing and shield are applied by the server alone.
     /// </summary>
     [GeneratedByIL]
     [Preserve]
@@ -28,14 +28,12 @@ namespace PurrNet.CodeGen.Manifest
         [RegisterPackers(-1)]
         public static void Register()
         {
-            // Ids follow registration order, 0 to 3. Both ends must register the same list for an
+            // Ids follow registration order, 0 to 1. Both ends must register the same list for an
             // id to reach the same method.
             PurrNet.Manifest.RegisterRPC(typeof(global::Health), 0, RPCSignature.Make(RPCType.ServerRpc, Channel.ReliableOrdered, false, true, false, false, false, "RequestTakeDamageServerRpc", false, 5f, CompressionLevel.None, false, false, MTUBehaviour.None, false));
-            PurrNet.Manifest.RegisterRPC(typeof(global::Health), 1, RPCSignature.Make(RPCType.ServerRpc, Channel.ReliableOrdered, false, true, false, false, false, "RequestHealServerRpc", false, 5f, CompressionLevel.None, false, false, MTUBehaviour.None, false));
-            PurrNet.Manifest.RegisterRPC(typeof(global::Health), 2, RPCSignature.Make(RPCType.ServerRpc, Channel.ReliableOrdered, false, true, false, false, false, "RequestActivateShieldServerRpc", false, 5f, CompressionLevel.None, false, false, MTUBehaviour.None, false));
             // The death broadcast is the only observers call here. It has the same flags as the
             // EnemyBall and Obstacle broadcasts.
-            PurrNet.Manifest.RegisterRPC(typeof(global::Health), 3, RPCSignature.Make(RPCType.ObserversRpc, Channel.ReliableOrdered, true, false, false, true, false, "BroadcastDeathObserversRpc", false, 5f, CompressionLevel.None, false, false, MTUBehaviour.None, false));
+            PurrNet.Manifest.RegisterRPC(typeof(global::Health), 1, RPCSignature.Make(RPCType.ObserversRpc, Channel.ReliableOrdered, true, false, false, true, false, "BroadcastDeathObserversRpc", false, 5f, CompressionLevel.None, false, false, MTUBehaviour.None, false));
         }
     }
 }
