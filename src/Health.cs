@@ -124,7 +124,7 @@ public class Health : NetworkBehaviour, IDamageable
     }
 
     // =========================================================
-    // SERVER AUTHORITATIVE RPCs
+    // SERVER AUTHORITATIVE RPCs & SERVER-ONLY METHODS
     // =========================================================
 
     [ServerRpc]
