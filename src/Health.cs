@@ -114,13 +114,13 @@ public class Health : NetworkBehaviour, IDamageable
     public void Heal(int amount = 1)
     {
         if (amount <= 0) return;
-        RequestHealServerRpc(amount);
+        HealServer(amount);
     }
 
     public void ActivateShield(float duration)
     {
         if (duration <= 0f) return;
-        RequestActivateShieldServerRpc(duration);
+        ActivateShieldServer(duration);
     }
 
     // =========================================================
@@ -150,14 +150,14 @@ public class Health : NetworkBehaviour, IDamageable
     }
 
     [Server]
-    private void RequestHealServerRpc(int amount)
+    private void HealServer(int amount)
     {
         if (_currentHealth.value <= 0) return; // Không hồi máu khi đã chết
         _currentHealth.value = Mathf.Min(_maxHealth, _currentHealth.value + amount);
     }
 
     [Server]
-    private void RequestActivateShieldServerRpc(float duration)
+    private void ActivateShieldServer(float duration)
     {
         if (_currentHealth.value <= 0) return;
 

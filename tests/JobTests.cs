@@ -293,7 +293,7 @@ public class JobTests
         Load();
         Assert.Equal(16, Manifest.rpcs.Count);
         // A client can ask the server for damage, but healing and shield are the server's own.
-        Assert.DoesNotContain(Manifest.rpcs.Values, r => r.rpcName is "RequestHealServerRpc" or "RequestActivateShieldServerRpc");
+        Assert.DoesNotContain(Manifest.rpcs.Keys, k => k.type == typeof(Health) && k.id > 1);
         Assert.Equal("SetDisplayNameOnClients", Manifest.rpcs[(typeof(PlayerName), 1)].rpcName);
 
         var packer = new BitPacker();
