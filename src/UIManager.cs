@@ -77,7 +77,7 @@ public class UIManager : MonoBehaviour
     {
         // Shows 5, 4, 3, 2, 1 at one-second steps with a sound on each, then hides the text after
         // about 5 seconds.
-        int remaining = 5;
+        int remaining = Mathf.CeilToInt(duration);
         
         while (remaining > 0)
         {
