@@ -32,7 +32,7 @@ public class GameManager : NetworkBehaviour
     [SerializeField] private float _obstacleIntervalDecreaseRate = 0.015f;
     [SerializeField] private int _maxActiveObstacles = 7;
 
-    [Header("Delays for New Features")]
+    [Header("Heavy Obstacle Settings")]
     [SerializeField] private float _heavyObstacleDelay = 15f;
     [SerializeField] private float _heavyObstacleChance = 0.35f;
 
