@@ -1,5 +1,6 @@
-// Stand-in for the LeanTween library: scale and alpha tweens that advance with game time, end on
-// their target value, then call their OnComplete. The engine stand-in updates them every frame.
+// Stand-in for the LeanTween library: scale and alpha tweens that advance with game time, end where
+// their ease ends (so a punch ends where it began), then call their OnComplete. The engine
+// stand-in updates them every frame.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
